@@ -10,6 +10,8 @@ internal static class ApplicationConfiguration
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
 
+#if NET5_0_OR_GREATER
         Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
     }
 }

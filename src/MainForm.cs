@@ -195,7 +195,7 @@ public class MainForm : Form
         {
             Dock = DockStyle.Fill,
             BackColor = Theme.PanelAlt,
-            Padding = new Padding(10)
+            Padding = new Padding(10, 0, 10, 0)
         };
 
         // Long status text is cut with an ellipsis instead of wrapping in the fixed 40-pixel row.
