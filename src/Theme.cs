@@ -1,6 +1,6 @@
 /*
- * The window's dark palette. Apply colours only the form itself, since MainForm sets its children's
- * colours and calls Apply again on every refresh. White text stands on Accent.
+ * The window's dark palette. Apply sets the colours of the form itself only, since MainForm sets its
+ * children's colours and calls Apply again on every refresh. White text stands on Accent.
  */
 using System.Drawing;
 using System.Windows.Forms;

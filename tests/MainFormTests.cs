@@ -1,0 +1,89 @@
+/*
+ * Drives MainForm as Program creates it. The form takes its game root from the test assembly's
+ * folder, so these tests share that folder, run in this one class, and remove what they write.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+public class MainFormTests : IDisposable
+{
+    private static readonly string GameDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, ".."));
+    private static readonly string LangFile = Path.Combine(AppContext.BaseDirectory, "switcher.lang");
+    private static readonly string Manifest = Path.Combine(GameDir, "switcher.manifest.json");
+    private static readonly string Launcher = Path.Combine(GameDir, "PlayRDR2.exe");
+    private static readonly string LaunchLog = Path.Combine(GameDir, "launched.txt");
+
+    public void Dispose()
+    {
+        foreach (var f in new[] { LangFile, Manifest, Launcher, LaunchLog })
+            File.Delete(f);
+    }
+
+    private static MainForm ShowForm(string lang)
+    {
+        File.WriteAllText(LangFile, lang);
+        var form = new MainForm();
+        form.Show();
+        return form;
+    }
+
+    private static List<string> Texts(Control c)
+    {
+        var texts = new List<string> { c.Text };
+        foreach (Control child in c.Controls) texts.AddRange(Texts(child));
+        return texts;
+    }
+
+    [Fact]
+    public void StatusShowsModeFromManifestInSavedLanguage()
+    {
+        using (var form = ShowForm("EN"))
+            Assert.Contains("Mode: STORY", Texts(form));
+
+        File.WriteAllText(Manifest, "[]");
+        using (var form = ShowForm("UA"))
+            Assert.Contains("Режим: ONLINE", Texts(form));
+    }
+
+    [Fact]
+    public void PickingUaRewritesLabelsAndSavesIt()
+    {
+        using var form = ShowForm("EN");
+        var picker = FindPicker(form);
+
+        picker.SelectedIndex = 1;
+
+        Assert.Contains("ОБЕРІТЬ РЕЖИМ ГРИ", Texts(form));
+        Assert.Contains("Режим: СЮЖЕТ", Texts(form));
+        Assert.Equal("UA", File.ReadAllText(LangFile));
+    }
+
+    [Fact]
+    public void LKeyRunsLauncherInGameRootAndCloses()
+    {
+        File.WriteAllText(Launcher, "#!/bin/sh\npwd > launched.txt\n");
+        Process.Start("chmod", "+x " + Launcher).WaitForExit();
+        var form = ShowForm("EN");
+
+        typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(form, new object[] { new KeyEventArgs(Keys.L) });
+
+        for (int i = 0; i < 50 && !File.Exists(LaunchLog); i++) Thread.Sleep(100);
+        Assert.Equal(GameDir, File.ReadAllText(LaunchLog).Trim());
+        Assert.True(form.IsDisposed);
+    }
+
+    private static ComboBox FindPicker(Control c)
+    {
+        if (c is ComboBox box) return box;
+        foreach (Control child in c.Controls)
+            if (FindPicker(child) is ComboBox found) return found;
+        return null;
+    }
+}
