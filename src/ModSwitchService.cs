@@ -6,6 +6,7 @@
  */
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 public class ModSwitchService
@@ -27,21 +28,15 @@ public class ModSwitchService
         Directory.CreateDirectory(BackupDir);
         var moved = new List<string>();
 
-        foreach (var pattern in _config.ModFiles)
-            foreach (var path in Directory.GetFiles(_gameDir, pattern))
-            {
-                var name = Path.GetFileName(path);
-                File.Move(path, Path.Combine(BackupDir, name));
-                moved.Add(name);
-            }
+        var entries = _config.ModFiles.SelectMany(pattern => Directory.GetFiles(_gameDir, pattern))
+            .Concat(_config.ModFolders.SelectMany(pattern => Directory.GetDirectories(_gameDir, pattern)));
 
-        foreach (var pattern in _config.ModFolders)
-            foreach (var path in Directory.GetDirectories(_gameDir, pattern))
-            {
-                var name = Path.GetFileName(path);
-                Directory.Move(path, Path.Combine(BackupDir, name));
-                moved.Add(name);
-            }
+        foreach (var path in entries)
+        {
+            var name = Path.GetFileName(path);
+            Move(path, Path.Combine(BackupDir, name));
+            moved.Add(name);
+        }
 
         File.WriteAllText(ManifestPath, JsonSerializer.Serialize(moved));
     }
@@ -51,14 +46,14 @@ public class ModSwitchService
         var names = JsonSerializer.Deserialize<List<string>>(File.ReadAllText(ManifestPath));
 
         foreach (var name in names)
-        {
-            var from = Path.Combine(BackupDir, name);
-            var to = Path.Combine(_gameDir, name);
-
-            if (Directory.Exists(from)) Directory.Move(from, to);
-            else File.Move(from, to);
-        }
+            Move(Path.Combine(BackupDir, name), Path.Combine(_gameDir, name));
 
         File.Delete(ManifestPath);
+    }
+
+    private static void Move(string from, string to)
+    {
+        if (Directory.Exists(from)) Directory.Move(from, to);
+        else File.Move(from, to);
     }
 }

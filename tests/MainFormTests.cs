@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -33,12 +34,10 @@ public class MainFormTests : IDisposable
         return form;
     }
 
-    private static List<string> Texts(Control c)
-    {
-        var texts = new List<string> { c.Text };
-        foreach (Control child in c.Controls) texts.AddRange(Texts(child));
-        return texts;
-    }
+    private static IEnumerable<Control> All(Control c) =>
+        new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+
+    private static List<string> Texts(Control c) => All(c).Select(x => x.Text).ToList();
 
     [Fact]
     public void StatusShowsModeFromManifestInSavedLanguage()
@@ -55,7 +54,7 @@ public class MainFormTests : IDisposable
     public void PickingUaRewritesLabelsAndSavesIt()
     {
         using var form = ShowForm("EN");
-        var picker = FindPicker(form);
+        var picker = All(form).OfType<ComboBox>().Single();
 
         picker.SelectedIndex = 1;
 
@@ -77,13 +76,5 @@ public class MainFormTests : IDisposable
         for (int i = 0; i < 50 && !File.Exists(LaunchLog); i++) Thread.Sleep(100);
         Assert.Equal(GameDir, File.ReadAllText(LaunchLog).Trim());
         Assert.True(form.IsDisposed);
-    }
-
-    private static ComboBox FindPicker(Control c)
-    {
-        if (c is ComboBox box) return box;
-        foreach (Control child in c.Controls)
-            if (FindPicker(child) is ComboBox found) return found;
-        return null;
     }
 }
