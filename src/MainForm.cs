@@ -475,7 +475,8 @@ public class MainForm : Form
             var fontData = ms.ToArray();
 
             // AddMemoryFont takes a pointer to unmanaged memory plus a length, so the bytes are
-            // copied there first.
+            // copied there first. The collection reads them until the form is disposed, and a
+            // second Dispose frees nothing.
             IntPtr buf = Marshal.AllocCoTaskMem(fontData.Length);
             Marshal.Copy(fontData, 0, buf, fontData.Length);
 
@@ -486,7 +487,7 @@ public class MainForm : Form
             // _uiFont null.
             _uiFont = new Font(_pfc.Families[0], 12f, FontStyle.Regular);
 
-            Marshal.FreeCoTaskMem(buf);
+            Disposed += (_, __) => { Marshal.FreeCoTaskMem(buf); buf = IntPtr.Zero; };
         }
         catch { }
     }
