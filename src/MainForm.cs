@@ -328,15 +328,13 @@ public class MainForm : Form
         try
         {
             // 1) Current UI culture
-            var ci = CultureInfo.CurrentUICulture;
-            var two = ci.TwoLetterISOLanguageName.ToLowerInvariant();
+            var two = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToLowerInvariant();
 
             if (two == "uk") return Lang.UA;
             if (two == "en") return Lang.EN;
 
             // 2) Installed UI culture (less volatile)
-            var ci2 = CultureInfo.InstalledUICulture;
-            var two2 = ci2.TwoLetterISOLanguageName.ToLowerInvariant();
+            var two2 = CultureInfo.InstalledUICulture.TwoLetterISOLanguageName.ToLowerInvariant();
 
             if (two2 == "uk") return Lang.UA;
             if (two2 == "en") return Lang.EN;
@@ -345,8 +343,7 @@ public class MainForm : Form
             var langId = GetUserDefaultUILanguage(); // e.g. 0x0422 Uk-UA, 0x0409 En-US
             // The CultureInfo constructor throws for an id it does not know, and the catch below
             // turns that into English.
-            var ci3 = new CultureInfo(langId);
-            var two3 = ci3.TwoLetterISOLanguageName.ToLowerInvariant();
+            var two3 = new CultureInfo(langId).TwoLetterISOLanguageName.ToLowerInvariant();
 
             if (two3 == "uk") return Lang.UA;
             if (two3 == "en") return Lang.EN;
